@@ -1,0 +1,14 @@
+namespace Manager.Core.Helpers
+{
+    public static class StatisticsName
+    {
+        public static string AppUninstalled = "AppUninstalled";
+        public static string WebSiteRequested = "WebSiteRequested";
+        public static string AppInstalled = "AppInstalled";
+        public static string AppUpdated = "AppUpdated";
+        public static string WindowOpened = "WindowOpened";
+        public static string ManagerStarted = "ManagerStarted";
+        public static string ManagerExited = "ManagerExited";
+        public static string AppStarted = "AppStarted";
+    }
+}

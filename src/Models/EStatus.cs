@@ -1,0 +1,12 @@
+namespace Manager.Core.Models
+{
+    public enum EStatus
+    {
+        Installed,
+        NotInstalled,
+        NotAvailable,
+        UpdateAvailable,
+        Downloading,
+        Multi,
+    }
+}
