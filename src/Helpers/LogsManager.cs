@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Timers;
@@ -168,7 +169,7 @@ namespace Manager.Core.Helpers
                     var remoteName = SystemHelper.GetMacAddress() + "_" + Path.GetFileNameWithoutExtension(file) + "_" + Common.UnixTimeNow() + ".log";
                     var localFilename = Path.GetFileName(file);
 
-                    _uploads.Enqueue(() => { _client.UploadFileAsync(new Uri("ftp://203.0.113.10/files/" + remoteName), "STOR", uploadFile, localFilename); });
+                    _uploads.Enqueue(() => { _client.UploadFileAsync(new Uri("ftp://" + ConfigurationManager.AppSettings["StatisticsServer"] + "/files/" + remoteName), "STOR", uploadFile, localFilename); });
                 }
 
                 if (_uploads.Count > 0)

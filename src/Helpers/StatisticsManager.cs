@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Threading.Tasks;
@@ -75,7 +76,7 @@ namespace Manager.Core.Helpers
                 foreach (var file in files)
                 {
                     var name = Path.GetFileNameWithoutExtension(file) + "_" + Common.UnixTimeNow() + ".xml";
-                    _client.UploadFile("ftp://203.0.113.10/xml/" + name, file);
+                    _client.UploadFile("ftp://" + ConfigurationManager.AppSettings["StatisticsServer"] + "/xml/" + name, file);
                 }
 
                 Task.Delay(500).ContinueWith(a =>

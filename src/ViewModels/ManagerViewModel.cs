@@ -427,14 +427,15 @@ namespace Manager.Core.ViewModels
         /// </summary>
         public void Refresh()
         {
+            // A refresh does nothing before the first load completes or while another refresh
+            // is still running. The check is made before the task, so that a refresh that does
+            // nothing leaves the flags of the running one alone.
+            if (!_isInitialized || _isRefreshing)
+                return;
+
+            _isRefreshing = true;
             Task.Run(async () =>
             {
-                // A refresh does nothing before the first load completes or while another refresh
-                // is still running.
-                if (!_isInitialized || _isRefreshing)
-                    return;
-
-                _isRefreshing = true;
                 Connected = Common.CheckInternetConnection(10);
 
                 // When offline, the list is not rebuilt. Known apps are only re-checked, and any
@@ -473,7 +474,8 @@ namespace Manager.Core.ViewModels
 
                 var list = ls.Select(soft => new SoftwareViewModel(soft)).ToList();
                 // tmpList starts with every fresh entry that is not downloading and loses each one
-                // that replaces an existing entry.
+                // that replaces an existing entry. What is left and not yet listed is new on the
+                // server, and is added at the end.
                 var tmpList = new List<SoftwareViewModel>(list.Where(s => s.Status != EStatus.Downloading));
 
                 await Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
@@ -497,6 +499,11 @@ namespace Manager.Core.ViewModels
                                 cs.InstallOrUpdate(cs.Name, cs.Name);
                             }
                         }
+                    }
+                    foreach (var newSoft in tmpList.Where(n => Softwares.All(s => s.Name != n.Name)))
+                    {
+                        Softwares.Add(newSoft);
+                        newSoft.ResolveIsInstalled();
                     }
                 }));
             }).ContinueWith((task) =>
@@ -579,8 +586,10 @@ namespace Manager.Core.ViewModels
                     t.Add(a2);
                     t.Add(a3);
 
-                    // Variants are handled only when a declinations file already existed before
-                    // this pass. Their list is read from the server URL, not from the local copy.
+                    // Variants are handled once the declinations file is downloaded; WaitAny does
+                    // not throw, a failed download is raised by WaitAll below. Their list is read
+                    // from the server URL, not from the local copy.
+                    Task.WaitAny(a3);
                     if (File.Exists(Path.Combine(path, "declinations.xml")))
                     {
                         foreach (var keyValuePair in GetDeclinations(url + "/declinations.xml"))

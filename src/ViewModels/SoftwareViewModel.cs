@@ -188,6 +188,11 @@ namespace Manager.Core.ViewModels
           _errorMessage = typeof(LocalizableStrings).GetProperty(value).GetValue(null, null).ToString();
           _errorType = value;
         }
+        else
+        {
+          _errorMessage = null;
+          _errorType = null;
+        }
 
         OnPropertyChanged("ErrorMessage");
       }
