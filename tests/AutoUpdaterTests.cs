@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using ICSharpCode.SharpZipLib.Zip;
@@ -33,8 +34,9 @@ namespace Manager.Tests
             Directory.Delete(_work, true);
         }
 
-        private void Publish(string packageId, string version, string program)
+        private void Publish(string packageId, string version)
         {
+            var program = _tool + ".exe";
             var files = Directory.CreateDirectory(Path.Combine(_work, "files", version)).FullName;
             File.WriteAllText(Path.Combine(files, program), version);
             var folder = Directory.CreateDirectory(Path.Combine(Server, packageId)).FullName;
@@ -61,15 +63,16 @@ namespace Manager.Tests
         [Fact]
         public void InstallLeavesWhatTheManagerReadsBack()
         {
-            Publish(_tool, "1.2.0", "Tool.exe");
+            Publish(_tool, "1.2.0");
 
             var progress = Install(_tool);
 
             var installLocation = Path.Combine(Root, _tool);
             Assert.Equal(100, progress[progress.Count - 1]);
-            Assert.Equal("1.2.0", File.ReadAllText(Path.Combine(installLocation, "Tool.exe")));
+            Assert.Equal("1.2.0", File.ReadAllText(Path.Combine(installLocation, _tool + ".exe")));
             Assert.Equal("1.2.0", File.ReadAllText(Path.Combine(installLocation, "packages", "version.txt")));
-            Assert.True(File.Exists(Path.Combine(installLocation, _tool + ".lnk")));
+            var shortcut = File.ReadAllBytes(Path.Combine(installLocation, _tool + ".lnk"));
+            Assert.Contains(Path.Combine(installLocation, _tool + ".exe"), Encoding.Default.GetString(shortcut));
             using (var key = UninstallKey())
             {
                 Assert.Equal(installLocation, key.GetValue("InstallLocation"));
@@ -80,35 +83,35 @@ namespace Manager.Tests
         [Fact]
         public void InstallOfAVariantMakesItsFolderBesideThePackages()
         {
-            Publish(_tool + "/Pro", "2.0.0", "Pro.exe");
+            Publish(_tool + "/Pro", "2.0.0");
 
             Install(_tool + "/Pro");
 
             Assert.True(Directory.Exists(Path.Combine(Root, _tool, "Pro")));
             Assert.True(Directory.Exists(Path.Combine(Root, _tool, "packages")));
-            Assert.True(File.Exists(Path.Combine(Root, _tool, "Pro.exe")));
+            Assert.True(File.Exists(Path.Combine(Root, _tool, _tool + ".exe")));
         }
 
         [Fact]
         public async Task AnUpdateIsANewerVersionOnTheServer()
         {
-            Publish(_tool, "1.9.0", "Tool.exe");
+            Publish(_tool, "1.9.0");
             Install(_tool);
             Assert.False(await AutoUpdaterUtils.CheckUpdate(_tool, Root, UpdateUrl));
 
             // Versions compare by number, not as text
-            Publish(_tool, "1.10.0", "Tool.exe");
+            Publish(_tool, "1.10.0");
             Assert.True(await AutoUpdaterUtils.CheckUpdate(_tool, Root, UpdateUrl));
         }
 
         [Fact]
         public void SelfUpdateReplacesTheFilesOfTheRunningProgram()
         {
-            Publish(_tool, "1.0.0", "Tool.exe");
+            Publish(_tool, "1.0.0");
             Install(_tool);
             string installLocation;
             Assert.True(AutoUpdaterUtils.IsInstalledWithSquirrel(_tool, out installLocation));
-            Publish(_tool, "1.1.0", "Tool.exe");
+            Publish(_tool, "1.1.0");
 
             using (var done = new ManualResetEventSlim())
             {
@@ -116,8 +119,8 @@ namespace Manager.Tests
                 Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
             }
 
-            Assert.Equal("1.1.0", File.ReadAllText(Path.Combine(installLocation, "Tool.exe")));
-            Assert.Equal("1.0.0", File.ReadAllText(Path.Combine(installLocation, "Tool.exe.old")));
+            Assert.Equal("1.1.0", File.ReadAllText(Path.Combine(installLocation, _tool + ".exe")));
+            Assert.Equal("1.0.0", File.ReadAllText(Path.Combine(installLocation, _tool + ".exe.old")));
             using (var key = UninstallKey())
             {
                 Assert.Equal("1.1.0", key.GetValue("DisplayVersion"));
@@ -127,7 +130,7 @@ namespace Manager.Tests
         [Fact]
         public void UninstallRemovesTheFolderAndTheKey()
         {
-            Publish(_tool, "1.0.0", "Tool.exe");
+            Publish(_tool, "1.0.0");
             Install(_tool);
 
             AutoUpdaterUtils.UninstallPackage(_tool, Root, UpdateUrl);

@@ -15,7 +15,7 @@ namespace Norbezo.Utils
     /// Installs, updates and uninstalls the tools. On the server, the folder of a package
     /// (UpdateUrl + packageId + "/") holds "version.txt", the version, and "package.zip", the
     /// files. A tool is installed into root\app: its files, "packages\version.txt" (the installed
-    /// version), a shortcut to its first program and the key of Uninstall in HKCU.
+    /// version), a shortcut to its program app.exe and the key of Uninstall in HKCU.
     /// </summary>
     public static class AutoUpdaterUtils
     {
@@ -61,8 +61,8 @@ namespace Norbezo.Utils
                         key.SetValue("DisplayVersion", version);
                     }
 
-                    var program = Directory.GetFiles(installLocation, "*.exe").OrderBy(f => f, StringComparer.OrdinalIgnoreCase).FirstOrDefault();
-                    if (program != null)
+                    var program = Path.Combine(installLocation, mainAppName + ".exe");
+                    if (File.Exists(program))
                     {
                         foreach (var folder in ShortcutFolders(shortcutLocations).Concat(new[] { installLocation }))
                             WriteShortcut(Path.Combine(folder, mainAppName + ".lnk"), program);
