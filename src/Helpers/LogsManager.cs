@@ -34,8 +34,9 @@ namespace Manager.Core.Helpers
             ManagerViewModel.Connected = Common.CheckInternetConnection(10);
             if (!ManagerViewModel.Connected)
             {
+                // The log just sent is still moved; the rest are queued again at the next tick.
                 LogManager.GetCurrentClassLogger().Warn("Disconnected");
-                return;
+                _uploads.Clear();
             }
 
             if (uploadFileCompletedEventArgs.Error == null)
@@ -89,7 +90,6 @@ namespace Manager.Core.Helpers
                     catch (IOException e)
                     {
                         LogManager.GetCurrentClassLogger().Error("Unable to delete log logFile : " + e);
-                        return;
                     }
                 }
                 else
@@ -103,15 +103,15 @@ namespace Manager.Core.Helpers
                         LogManager.GetCurrentClassLogger().Error("Unable to move logs to logsSent directory : " + e);
                     }
                 }
-
-                if (_uploads.Count > 0)
-                {
-                    _uploads.Dequeue().Invoke();
-                }
             }
             else
             {
                 LogManager.GetCurrentClassLogger().Warn("error while uploading logs to server : " + uploadFileCompletedEventArgs.Error);
+            }
+
+            if (_uploads.Count > 0)
+            {
+                _uploads.Dequeue().Invoke();
             }
         }
 
@@ -137,6 +137,10 @@ namespace Manager.Core.Helpers
 
         private static async void OnTimer(object sender, ElapsedEventArgs e)
         {
+            // A batch still being sent is not queued a second time.
+            if (_client.IsBusy || _uploads.Count > 0)
+                return;
+
             ManagerViewModel.Connected = Common.CheckInternetConnection(10);
             if (!ManagerViewModel.Connected)
             {

@@ -384,7 +384,7 @@ namespace Manager.Core.ViewModels
                 }
                 catch(Exception)
                 {
-                  // ignored
+                  ErrorMessage = "Error_Exception";
                 }
                 return;
               }
@@ -498,7 +498,11 @@ namespace Manager.Core.ViewModels
                 };
                 webClient.DownloadFileCompleted += (sender, args) =>
                 {
-                  GzipManager.ExtractZipFile(Path.Combine(Path.GetTempPath(), mainAppName) + @"\data.dym", System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Dymension\", null);
+                  // A failed download leaves nothing to extract: the tool stays installed without its data and the error is shown.
+                  if(args.Error == null && !args.Cancelled)
+                    GzipManager.ExtractZipFile(Path.Combine(Path.GetTempPath(), mainAppName) + @"\data.dym", System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Dymension\", null);
+                  else
+                    ErrorMessage = "Error_Exception";
                   DownloadProgress = 0;
                   Status = EStatus.Installed;
 
@@ -511,6 +515,8 @@ namespace Manager.Core.ViewModels
                       {
                         Parent.HasDeclinations = false;
                         Parent.ResolveIsInstalled();
+                        Parent.DownloadProgress = 0;
+                        Parent.Status = EStatus.Installed;
                       }
                     });
                   });
@@ -519,7 +525,7 @@ namespace Manager.Core.ViewModels
                 {
                   Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), mainAppName));
                 }
-                webClient.DownloadFileAsync(new Uri(ManagerViewModel.UpdateUrl + mainAppName + @"/data.dym"), Path.Combine(Path.GetTempPath(), mainAppName) + @"\data.dym");
+                webClient.DownloadFileAsync(new Uri(ManagerViewModel.UpdateUrl + mainAppName + "/" + declinationName + @"/data.dym"), Path.Combine(Path.GetTempPath(), mainAppName) + @"\data.dym");
               }
             }
             else
@@ -582,16 +588,16 @@ namespace Manager.Core.ViewModels
             {
               if(Declinations != null)
               {
+                bool isSet = false;
                 foreach(var declination in Declinations)
                 {
-                  bool isSet = false;
                   if(Directory.GetDirectories(subkey.GetValue("InstallLocation").ToString()).FirstOrDefault(f => f.EndsWith(declination.Name)) != null)
                   {
                     Status = EStatus.Installed;
                     declination.Status = EStatus.Installed;
                     isSet = true;
                     Icon = declination.Icon;
-                    DisplayName = DisplayName + " " + declination.DisplayName;
+                    DisplayName = Name + " " + declination.DisplayName;
                   }
                   else
                   {
@@ -619,12 +625,15 @@ namespace Manager.Core.ViewModels
                   Parent.InstallPath = InstallPath;
                   Parent.Version = subkey.GetValue("DisplayVersion").ToString();
                   Parent.Icon = Icon;
-                  Parent.DisplayName = Parent.DisplayName + " " + DisplayName;
+                  Parent.DisplayName = Parent.Name + " " + DisplayName;
                 }
 
                 if(Declinations != null)
                 {
                   var installed = Declinations.FirstOrDefault(d => d.Status == EStatus.Installed);
+                  // No variant's folder was found: the tool stays Multi, with nothing to check for an update.
+                  if(installed == null)
+                    return;
                   fullname = Name + "/" + installed.Name;
                   Icon = installed.Icon;
                 }
