@@ -167,13 +167,10 @@ namespace Manager.Core.Helpers
 
                 foreach (var file in files)
                 {
-                    var uploadFile = file;
-
-
                     var remoteName = SystemHelper.GetMacAddress() + "_" + Path.GetFileNameWithoutExtension(file) + "_" + Common.UnixTimeNow() + ".log";
                     var localFilename = Path.GetFileName(file);
 
-                    _uploads.Enqueue(() => { _client.UploadFileAsync(new Uri("ftp://" + ConfigurationManager.AppSettings["StatisticsServer"] + "/files/" + remoteName), "STOR", uploadFile, localFilename); });
+                    _uploads.Enqueue(() => { _client.UploadFileAsync(new Uri("ftp://" + ConfigurationManager.AppSettings["StatisticsServer"] + "/files/" + remoteName), "STOR", file, localFilename); });
                 }
 
                 if (_uploads.Count > 0)

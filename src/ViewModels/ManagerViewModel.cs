@@ -358,10 +358,9 @@ namespace Manager.Core.ViewModels
                 // gets its own task, so installs run in parallel and do not block the UI thread.
                 if (soft.Status == EStatus.NotInstalled || soft.Status == EStatus.UpdateAvailable)
                 {
-                    var soft1 = soft;
                     Task.Run(() =>
                     {
-                        soft1.InstallOrUpdate(soft1.Name, soft1.Name);
+                        soft.InstallOrUpdate(soft.Name, soft.Name);
                     });
                 }
             }
