@@ -566,9 +566,9 @@ namespace Manager.Core.ViewModels
         if(Status == EStatus.Downloading)
           return;
 
-        const string softwareName = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+        const string uninstallKeyPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
 
-        using(var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(softwareName))
+        using(var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(uninstallKeyPath))
         {
           if(key == null)
             return;
@@ -577,11 +577,11 @@ namespace Manager.Core.ViewModels
 
           foreach(var subKeyName in subKeyNames)
           {
-            var appNames = Name;
+            var appName = Name;
             if(Parent != null)
-              appNames = Parent.Name;
+              appName = Parent.Name;
 
-            if(!subKeyName.Contains(appNames))
+            if(!subKeyName.Contains(appName))
               continue;
 
             using(var subkey = key.OpenSubKey(subKeyName))
