@@ -312,10 +312,10 @@ namespace Manager.Core.ViewModels
             // ObservableCollection must be changed on the UI thread.
             Task.Run(() =>
             {
-                var ls = GetSoftwares();
-                foreach (var s in ls)
+                var softwares = GetSoftwares();
+                foreach (var software in softwares)
                 {
-                    var svm = new SoftwareViewModel(s);
+                    var svm = new SoftwareViewModel(software);
 
                     Application.Current.Dispatcher.Invoke(() =>
                     {
@@ -458,7 +458,7 @@ namespace Manager.Core.ViewModels
                 IsLoading = true;
                 // Light mode skips cached files that already exist, so a timed refresh only
                 // fetches what is missing.
-                var ls = this.GetSoftwares(true);
+                var softwares = this.GetSoftwares(true);
 
                 string oldManagerPath;
                 // The self-update is attempted only when this app was installed through Squirrel.
@@ -471,7 +471,7 @@ namespace Manager.Core.ViewModels
                             AutoUpdaterUtils.AutoUpdate(PackageId, DefaultDirectory, UpdateUrl, null, null, Squirrel.ShortcutLocation.StartMenu | Squirrel.ShortcutLocation.Desktop);
                         }));
 
-                var list = ls.Select(soft => new SoftwareViewModel(soft)).ToList();
+                var list = softwares.Select(soft => new SoftwareViewModel(soft)).ToList();
                 // tmpList starts with every fresh entry that is not downloading and loses each one
                 // that replaces an existing entry. What is left and not yet listed is new on the
                 // server, and is added at the end.
@@ -544,7 +544,7 @@ namespace Manager.Core.ViewModels
                         }
                     }
                 }
-                var t = new List<Task>();
+                var downloads = new List<Task>();
                 var cache = CacheManager.CurrentCache;
                 // If the cache holds a folder that the server no longer lists, a new cache is
                 // started instead of deleting the folder in place. The loop stops at the first
@@ -558,17 +558,17 @@ namespace Manager.Core.ViewModels
                         break;
                     }
                 }
-                foreach (var a in appsOnFtp)
+                foreach (var app in appsOnFtp)
                 {
                     // The manager's own package is not a listed tool.
-                    if (a == PackageId)
+                    if (app == PackageId)
                         continue;
-                    var path = Path.Combine(cache, a);
+                    var path = Path.Combine(cache, app);
                     // Any server name that resolves outside the cache folder, such as one with
                     // "..", is skipped.
                     if (!IsInsideDirectory(cache, path))
                         continue;
-                    var url = UpdateUrl + a;
+                    var url = UpdateUrl + app;
 
                     if (!Directory.Exists(path))
                     {
@@ -577,18 +577,18 @@ namespace Manager.Core.ViewModels
 
                     // The three downloads start at once. All tasks across every app are awaited
                     // together below.
-                    Task a1 = DownloadIfNewerAsync(new Uri(url + "/logo.ico"), Path.Combine(path, "logo.ico"), lightVersion);
-                    Task a2 = DownloadIfNewerAsync(new Uri(url + "/descr.txt"), Path.Combine(path, "descr.txt"), lightVersion);
-                    Task a3 = DownloadIfNewerAsync(new Uri(url + "/declinations.xml"), Path.Combine(path, "declinations.xml"), lightVersion);
+                    Task logoDownload = DownloadIfNewerAsync(new Uri(url + "/logo.ico"), Path.Combine(path, "logo.ico"), lightVersion);
+                    Task descriptionDownload = DownloadIfNewerAsync(new Uri(url + "/descr.txt"), Path.Combine(path, "descr.txt"), lightVersion);
+                    Task declinationsDownload = DownloadIfNewerAsync(new Uri(url + "/declinations.xml"), Path.Combine(path, "declinations.xml"), lightVersion);
 
-                    t.Add(a1);
-                    t.Add(a2);
-                    t.Add(a3);
+                    downloads.Add(logoDownload);
+                    downloads.Add(descriptionDownload);
+                    downloads.Add(declinationsDownload);
 
                     // Variants are handled once the declinations file is downloaded; WaitAny does
                     // not throw, a failed download is raised by WaitAll below. Their list is read
                     // from the server URL, not from the local copy.
-                    Task.WaitAny(a3);
+                    Task.WaitAny(declinationsDownload);
                     if (File.Exists(Path.Combine(path, "declinations.xml")))
                     {
                         foreach (var keyValuePair in GetDeclinations(url + "/declinations.xml"))
@@ -599,16 +599,16 @@ namespace Manager.Core.ViewModels
                             {
                                 Directory.CreateDirectory(path + "/" + keyValuePair.Key);
                             }
-                            Task d1 = DownloadIfNewerAsync(new Uri(url + "/" + keyValuePair.Key + "/logo.ico"), Path.Combine(path + "/" + keyValuePair.Key, "logo.ico"), lightVersion);
-                            Task d2 = DownloadIfNewerAsync(new Uri(url + "/" + keyValuePair.Key + "/descr.txt"), Path.Combine(path + "/" + keyValuePair.Key, "descr.txt"), lightVersion);
-                            t.Add(d1);
-                            t.Add(d2);
+                            Task declinationLogoDownload = DownloadIfNewerAsync(new Uri(url + "/" + keyValuePair.Key + "/logo.ico"), Path.Combine(path + "/" + keyValuePair.Key, "logo.ico"), lightVersion);
+                            Task declinationDescriptionDownload = DownloadIfNewerAsync(new Uri(url + "/" + keyValuePair.Key + "/descr.txt"), Path.Combine(path + "/" + keyValuePair.Key, "descr.txt"), lightVersion);
+                            downloads.Add(declinationLogoDownload);
+                            downloads.Add(declinationDescriptionDownload);
                         }
                     }
                 }
                 // If any download fails, WaitAll throws an AggregateException. It is caught below
                 // and logged, like every other error in this method.
-                Task.WaitAll(t.ToArray());
+                Task.WaitAll(downloads.ToArray());
             }
             catch (Exception ex)
             {
@@ -689,7 +689,7 @@ namespace Manager.Core.ViewModels
         {
             // Every call goes to the server first, so this must not be called on the UI thread.
             RetrieveData(lightVersion);
-            List<SoftwareDataModel> l = new List<SoftwareDataModel>();
+            List<SoftwareDataModel> softwares = new List<SoftwareDataModel>();
 
             try
             {
@@ -697,28 +697,28 @@ namespace Manager.Core.ViewModels
                 {
                     if (directory == PackageId)
                         continue;
-                    var s = new SoftwareDataModel();
-                    s.Name = Path.GetFileName(directory);
-                    s.Icon = directory + "/logo.ico";
+                    var software = new SoftwareDataModel();
+                    software.Name = Path.GetFileName(directory);
+                    software.Icon = directory + "/logo.ico";
 
                     // Here the variant list comes from the local copy that RetrieveData just
                     // downloaded.
                     if (File.Exists(directory + "/declinations.xml"))
                     {
-                        var list = this.GetDeclinations(directory + "/declinations.xml");
-                        if (list != null)
+                        var declinations = this.GetDeclinations(directory + "/declinations.xml");
+                        if (declinations != null)
                         {
-                            s.Declinations = new List<SoftwareDataModel>();
-                            foreach (var keyValuePair in list)
+                            software.Declinations = new List<SoftwareDataModel>();
+                            foreach (var keyValuePair in declinations)
                             {
                                 // Variant keys that resolve outside the app folder are skipped,
                                 // the same as during download.
                                 if (!IsInsideDirectory(directory, directory + "/" + keyValuePair.Key))
                                     continue;
-                                var l1 = new SoftwareDataModel();
-                                l1.Name = Path.GetFileName(directory + "/" + keyValuePair.Key);
-                                l1.Icon = directory + "/" + keyValuePair.Key + "/logo.ico";
-                                l1.DisplayName = keyValuePair.Value;
+                                var declination = new SoftwareDataModel();
+                                declination.Name = Path.GetFileName(directory + "/" + keyValuePair.Key);
+                                declination.Icon = directory + "/" + keyValuePair.Key + "/logo.ico";
+                                declination.DisplayName = keyValuePair.Value;
                                 if (File.Exists(directory + "/" + keyValuePair.Key + "/descr.txt"))
                                 {
                                     string desc;
@@ -733,10 +733,10 @@ namespace Manager.Core.ViewModels
                                         url = reader.ReadLine();
                                         desc = reader.ReadToEnd();
                                     }
-                                    l1.Url = url;
-                                    l1.Description = desc;
+                                    declination.Url = url;
+                                    declination.Description = desc;
                                 }
-                                s.Declinations.Add(l1);
+                                software.Declinations.Add(declination);
                             }
                         }
                     }
@@ -748,10 +748,10 @@ namespace Manager.Core.ViewModels
                     {
                         string url = reader.ReadLine();
                         string descr = reader.ReadToEnd();
-                        s.Url = url;
-                        s.Description = descr;
+                        software.Url = url;
+                        software.Description = descr;
                     }
-                    l.Add(s);
+                    softwares.Add(software);
                 }
             }
             catch (Exception ex)
@@ -761,7 +761,7 @@ namespace Manager.Core.ViewModels
                 NLog.LogManager.GetCurrentClassLogger().Error(ex, "Error while creating the application list\n");
                 CacheManager.SetNewCache();
             }
-            return l;
+            return softwares;
         }
 
         /// <summary>
@@ -778,14 +778,14 @@ namespace Manager.Core.ViewModels
             {
                 elements = XElement.Load(xmlReader).Elements("Declination");
             }
-            List<KeyValuePair<string, string>> l = new List<KeyValuePair<string, string>>();
+            List<KeyValuePair<string, string>> declinations = new List<KeyValuePair<string, string>>();
             foreach (XElement element in elements)
             {
                 // The element text is the variant's subfolder name, and displayName is its label.
                 // An element without displayName throws a NullReferenceException.
-                l.Add(new KeyValuePair<string, string>(element.Value, element.Attribute("displayName").Value));
+                declinations.Add(new KeyValuePair<string, string>(element.Value, element.Attribute("displayName").Value));
             }
-            return l;
+            return declinations;
         }
 
         /// <summary>
