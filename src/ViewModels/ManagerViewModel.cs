@@ -43,7 +43,7 @@ namespace Manager.Core.ViewModels
         private ObservableCollection<SoftwareViewModel> _softwares;
 
         /// <summary>
-        /// Indicates if the viem is already initialized
+        /// Indicates if the view is already initialized
         /// </summary>
         private bool _isInitialized = false;
 
@@ -75,7 +75,7 @@ namespace Manager.Core.ViewModels
         private ICommand _installAll;
 
         /// <summary>
-        /// The current langauge
+        /// The current language
         /// </summary>
         private ELanguage _currentLanguage;
 

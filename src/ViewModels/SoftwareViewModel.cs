@@ -163,7 +163,7 @@ namespace Manager.Core.ViewModels
     }
 
     /// <summary>
-    /// Getter/Setter for Progress
+    /// Getter/Setter for DownloadProgress
     /// </summary>
     public int DownloadProgress
     {
